@@ -1,0 +1,14 @@
+namespace AT
+{
+	public struct TimerCaps
+	{
+		public int periodMin;
+		public int periodMax;
+	}
+
+	public enum TimerMode
+	{
+		OneShot,
+		Periodic
+	}
+}

@@ -1,0 +1,10 @@
+namespace Spline
+{
+	public enum MoveType
+	{
+		Line,
+		Sin,
+		Cos,
+		Sigm
+	}
+}
