@@ -1,0 +1,32 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace AT.Tests
+{
+	// Each test builds its objects as a scene would and ends play when done.
+	public abstract class Scene : IDisposable
+	{
+		protected static T Add<T>(string name, Action<T> setup = null) where T : Component
+		{
+			var go = new GameObject(name);
+			go.SetActive(false);
+			var c = go.AddComponent<T>();
+			setup?.Invoke(c);
+			go.SetActive(true);
+			return c;
+		}
+
+		protected static void Run(int frames, float dt = 0.02f)
+		{
+			for (int i = 0; i < frames; ++i) Player.Frame(dt);
+		}
+
+		public virtual void Dispose()
+		{
+			Player.Quit();
+		}
+	}
+}
