@@ -7,14 +7,17 @@ namespace AT
 		[HideInInspector]
 		public float zeroAxisDisplayOffset;
 
+		float lastNewValue;
+
 		protected override void Apply (float newValue)
 		{
-
+			transform.localPosition += axis * (newValue - lastNewValue);
+			lastNewValue = newValue;
 		}
 
 		protected override float GetValue ()
 		{
-			return 0;
+			return lastNewValue;
 		}		
 	}
 }

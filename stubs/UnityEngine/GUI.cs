@@ -23,7 +23,7 @@ namespace UnityEngine
 
 	public static class GUI
 	{
-		static readonly Dictionary<Rect, string> drawn = new Dictionary<Rect, string>();
+		internal static readonly Dictionary<Rect, string> drawn = new Dictionary<Rect, string>();
 
 		public static void Label(Rect position, string text, GUIStyle style)
 		{

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -57,6 +58,8 @@ namespace UnityEngine
 				if (c is T t) return t;
 			return default(T);
 		}
+
+		public T[] GetComponents<T>() => components.OfType<T>().ToArray();
 
 		public void SetActive(bool value)
 		{

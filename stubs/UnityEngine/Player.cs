@@ -37,6 +37,7 @@ namespace UnityEngine
 		public static void Quit()
 		{
 			foreach (var b in Enabled()) b.Deactivate();
+			GUI.drawn.Clear();
 		}
 
 		static MonoBehaviour[] Enabled() => behaviours.FindAll(b => b.enabled).ToArray();

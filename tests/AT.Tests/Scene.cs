@@ -24,6 +24,17 @@ namespace AT.Tests
 			for (int i = 0; i < frames; ++i) Player.Frame(dt);
 		}
 
+		// what the frames print, as the GUI labels and logs go to the console
+		protected static string Output(int frames)
+		{
+			var was = Console.Out;
+			var o = new System.IO.StringWriter();
+			Console.SetOut(o);
+			try { Run(frames); }
+			finally { Console.SetOut(was); }
+			return o.ToString();
+		}
+
 		public virtual void Dispose()
 		{
 			Player.Quit();
