@@ -30,7 +30,7 @@ namespace AT
 
 		protected override string ExtractId(byte[] buffer)
 		{
-			throw new NotSupportedException();
+			return id;
 		}
 
 		protected override void Init()
