@@ -79,10 +79,12 @@ namespace AT
         {
             if (_inited) return;
             _inited = true;
+            foreach (var j in joints) if (j != null && j.joint != null) j.name = j.joint.name;
             if (File.Exists("cfg.xml")) Load("cfg.xml");
             Init();
 
             new Thread(JsonStream).Start();
+            new Thread(OutControl).Start();
         }
 
         void Update()
