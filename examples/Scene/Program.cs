@@ -44,10 +44,12 @@ namespace AT
 		static int Main(string[] args)
 		{
 			var costume = (ATCostume) Make("costume").AddComponent(typeof(ATCostume).Assembly.GetType("AT." + args[0], true));
-			if (costume is ATCostumeUDP udp && args.Length > 2)
+			// this scene's own settings point at this machine, never at the addresses in the code
+			costume.outControlIP = "127.0.0.1";
+			if (costume is ATCostumeUDP udp)
 			{
-				udp.IP = args[1];
-				udp.port = ushort.Parse(args[2]);
+				udp.IP = args.Length > 1 ? args[1] : "127.0.0.1";
+				if (args.Length > 2) udp.port = ushort.Parse(args[2]);
 			}
 			if (costume is ATCostumeSerialPort serial && args.Length > 1) serial.portName = args[1];
 

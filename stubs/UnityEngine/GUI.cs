@@ -6,7 +6,6 @@ namespace UnityEngine
 {
 	public enum TextAnchor
 	{
-		UpperLeft,
 		MiddleCenter
 	}
 
@@ -37,7 +36,6 @@ namespace UnityEngine
 	public static class Screen
 	{
 		public static int width => 1280;
-		public static int height => 720;
 	}
 
 	public enum CursorMode

@@ -5,7 +5,6 @@ namespace UnityEngine
 {
 	public enum KeyCode
 	{
-		None,
 		A, D, E, Q, S, W,
 		F1, F2, F3, F4,
 		LeftAlt, RightAlt,
