@@ -65,7 +65,7 @@ namespace AT
 				joint = j,
 				feedback = i == 0 ? new ATCostumeFeedback[] { Motor(j.gameObject, 0x11), j.gameObject.AddComponent<ATCostumeFeedbackVibro>() } : new ATCostumeFeedback[] { Motor(j.gameObject, 0x11 + 0x10 * i) }
 			}).ToList();
-			j1.GetComponent<ATCostumeFeedbackVibro>().raw.index = 0x32;
+			j1.GetComponent<ATCostumeFeedbackVibro>().raw.index = 0x18;
 
 			var spline = Make("spline").AddComponent<SplineLine>();
 			spline.Points = new[] { new Vector3(1, 0, 0), new Vector3(1, 1, 0), new Vector3(0, 1, 1) }.Select(p => new SplineLine.SplinePoint { point = p }).ToArray();
