@@ -3,6 +3,7 @@
 // Usage: Scene COSTUME [IP PORT | PORTNAME]   (COSTUME: ATCostumeUKT2, ATCostumeUKT3, ATCostumeUKT5, ATCostumeLevsha)
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
@@ -15,9 +16,12 @@ namespace AT
 {
 	static class Program
 	{
+		static readonly List<GameObject> scene = new List<GameObject>();
+
 		static GameObject Make(string name, Transform parent = null)
 		{
 			var go = new GameObject(name);
+			scene.Add(go);
 			go.SetActive(false);
 			go.transform.parent = parent;
 			return go;
@@ -77,7 +81,8 @@ namespace AT
 			camera.AddComponent<Camera>();
 			camera.AddComponent<ATCameraControl>().firstPersonMode.person = walker.gameObject;
 
-			foreach (var name in new[] { "J1 link", "J1", "J2", "J3", "spline", "walker", "camera", "costume" }) GameObject.Find(name).SetActive(true);
+			// as a loaded scene: the costume, made first, is activated last, after the joints it reads
+			foreach (var go in scene.Skip(1).Append(scene[0])) go.SetActive(true);
 
 			var lines = new BlockingCollection<string>();
 			new Thread(() =>

@@ -73,7 +73,7 @@ namespace UnityEngine
 				}
 		}
 
-		public static GameObject Find(string name) => all.Find(g => g.name == name);
+		public static GameObject Find(string name) => all.Find(g => g.activeSelf && g.name == name);
 	}
 
 	public class Component : Object
