@@ -11,10 +11,13 @@ namespace AT.Tests
 	public class CostumeUKT2Tests : Scene
 	{
 		const string Line = "/tmp/at-tests-ukt2";
-		readonly Process socat = Process.Start("socat", "pty,raw,echo=0,link=" + Line + " pty,raw,echo=0,link=" + Line + "-suit");
+		readonly Process socat;
 
 		public CostumeUKT2Tests()
 		{
+			File.Delete(Line);
+			File.Delete(Line + "-suit");
+			socat = Process.Start("socat", "pty,raw,echo=0,link=" + Line + " pty,raw,echo=0,link=" + Line + "-suit");
 			for (int i = 0; i < 100 && !(File.Exists(Line) && File.Exists(Line + "-suit")); ++i) Thread.Sleep(20);
 		}
 
