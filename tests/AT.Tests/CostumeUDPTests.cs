@@ -14,9 +14,7 @@ namespace AT.Tests
 		public void FrameGivesJointValuesVoltageAndIMU(Type type, int port)
 		{
 			var hinge = Add<ATJointHinge>("J1");
-			ATCostume costume = null;
-			var add = typeof(Scene).GetMethod("Costume", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).MakeGenericMethod(type);
-			costume = (ATCostume) add.Invoke(null, new object[] { (ushort) port, null });
+			var costume = type == typeof(ATCostumeUKT3) ? Costume<ATCostumeUKT3>((ushort) port) : (ATCostume) Costume<ATCostumeUKT5>((ushort) port);
 			var j = Joint(6, DataType._int16, hinge);
 			j.rawValueOffset = 100;
 			j.valueScaler = 0.01f;
