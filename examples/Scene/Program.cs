@@ -58,18 +58,19 @@ namespace AT
 			if (costume is ATCostumeSerialPort serial && args.Length > 1) serial.portName = args[1];
 
 			var j1 = Joint<ATJointHinge>("J1");
-			var link = Make("J1 link", j1.transform);
+			var link = Make("link", j1.transform);
 			link.transform.localPosition = new Vector3(0, 1, 0);
 			j1.gameObject.AddComponent<ATJointDependents>().dependents = new[] { new ATJointDependents.ATDependent { transform = link.transform, axis = Vector3.forward, scaler = 1 } };
 			var j2 = Joint<ATJointHinge>("J2");
 			var j3 = Joint<ATJointSlider>("J3");
+			var vibro = Make("vibro", j1.transform).AddComponent<ATCostumeFeedbackVibro>();
+			vibro.raw.index = 0x18;
 			costume.joints = new ATJoint[] { j1, j2, j3 }.Select((j, i) => new ATCostume.ATCostumeJoint
 			{
 				raw = new ATPackedData { index = 6 + 2 * i },
 				joint = j,
-				feedback = i == 0 ? new ATCostumeFeedback[] { Motor(j.gameObject, 0x11), j.gameObject.AddComponent<ATCostumeFeedbackVibro>() } : new ATCostumeFeedback[] { Motor(j.gameObject, 0x11 + 0x10 * i) }
+				feedback = i == 0 ? new ATCostumeFeedback[] { Motor(j.gameObject, 0x11), vibro } : new ATCostumeFeedback[] { Motor(j.gameObject, 0x11 + 0x10 * i) }
 			}).ToList();
-			j1.GetComponent<ATCostumeFeedbackVibro>().raw.index = 0x18;
 
 			var spline = Make("spline").AddComponent<SplineLine>();
 			spline.Points = new[] { new Vector3(1, 0, 0), new Vector3(1, 1, 0), new Vector3(0, 1, 1) }.Select(p => new SplineLine.SplinePoint { point = p }).ToArray();
