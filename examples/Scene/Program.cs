@@ -125,7 +125,7 @@ namespace AT
 			switch (w[0])
 			{
 				case "key":
-					keys = w.Skip(1).Select(k => Enum.Parse<KeyCode>(k)).ToArray();
+					keys = keys.Concat(w.Skip(1).Select(k => Enum.Parse<KeyCode>(k))).ToArray();
 					foreach (var k in keys) Input.Hold(k);
 					return keys;
 				case "hold":

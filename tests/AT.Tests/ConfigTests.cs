@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -48,6 +49,27 @@ namespace AT.Tests
 				new object[] { b.portName, b.id, b.pps, b.outControlIP, b.outControlPort, b.outControlPPS, b.jsonHost, b.jsonPort, b.jsonPPS });
 			Assert.Equal(new object[] { 40, DataType._float, -1.5f, 0.25f }, new object[] { b.joints[0].raw.index, b.joints[0].raw.type, b.joints[0].rawValueOffset, b.joints[0].valueScaler });
 			Assert.Equal(6, b.joints[1].raw.index);
+		}
+
+		[Fact]
+		public void LoadReadsDotOffsetsUnderACommaCulture()
+		{
+			var file = Path.GetTempFileName();
+			File.WriteAllText(file, "<costume><joints><joint name=\"J1\" scaler=\"0.5\"><raw index=\"6\" offset=\"-1.5\" /></joint></joints></costume>");
+			var was = CultureInfo.CurrentCulture;
+			var comma = (CultureInfo) CultureInfo.InvariantCulture.Clone();
+			comma.NumberFormat.NumberDecimalSeparator = ",";
+			comma.NumberFormat.NumberGroupSeparator = ".";
+			var c = Fresh();
+			c.joints = new System.Collections.Generic.List<ATCostume.ATCostumeJoint> { Named("J1") };
+			CultureInfo.CurrentCulture = comma;
+			try { c.Load(file); }
+			finally
+			{
+				CultureInfo.CurrentCulture = was;
+				File.Delete(file);
+			}
+			Assert.Equal(new[] { -1.5f, 0.5f }, new[] { c.joints[0].rawValueOffset, c.joints[0].valueScaler });
 		}
 
 		[Fact]

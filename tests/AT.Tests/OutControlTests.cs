@@ -74,6 +74,28 @@ namespace AT.Tests
 		}
 
 		[Fact]
+		public void FailedExchangeClosesItsConnectionBeforeRetrying()
+		{
+			var tcp = new TcpListener(IPAddress.Loopback, 0);
+			tcp.Start();
+			var c = Costume<ATCostumeUKT3>(10223, u => u.joints.Add(Bound("J1", 0)));
+			c.outControlIP = "127.0.0.1";
+			c.outControlPort = (ushort) ((IPEndPoint) tcp.LocalEndpoint).Port;
+			c.outControlActive = true;
+			using (var client = tcp.AcceptTcpClient())
+			{
+				var s = client.GetStream();
+				s.ReadTimeout = 3000;
+				// the list, then a position that doesn't parse
+				s.Write("\xF1J1\r\n\xF1x\r\n".Select(ch => (byte) ch).ToArray());
+				var buf = new byte[256];
+				while (s.Read(buf, 0, buf.Length) > 0) { }
+			}
+			c.outControlActive = false;
+			tcp.Stop();
+		}
+
+		[Fact]
 		public void JsonStreamSendsTargetsOnlyWhileActive()
 		{
 			using (var u = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))

@@ -164,7 +164,7 @@ namespace AT
                     sw.Start();
                     try
                     {
-                        var tj = new TcpClient();
+                        using var tj = new TcpClient();
                         tj.ReceiveTimeout = 1000;
                         tj.SendTimeout = 1000;
                         tj.Connect(outControlIP, outControlPort);
@@ -439,7 +439,7 @@ namespace AT
             if (raw == null) return;
 
             attr = ATHelperXML.XElementAttributeValueByName(raw, "offset");
-            float.TryParse(attr, out offset);
+            float.TryParse(attr, NumberStyles.Any, CultureInfo.InvariantCulture, out offset);
 
             attr = ATHelperXML.XElementAttributeValueByName(raw, "index");
             int.TryParse(attr, out pack.index);
