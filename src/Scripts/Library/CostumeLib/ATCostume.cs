@@ -152,7 +152,7 @@ namespace AT
         void OutControl()
         {
             var numberDecimalSeparator = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
-            List<ATCostumeJoint> joint = new List<ATCostumeJoint>();
+            List<ATCostumeJoint> motorJoints = new List<ATCostumeJoint>();
             while (Inited)
             {
                 if (!outControlActive) Thread.Sleep(250);
@@ -164,14 +164,14 @@ namespace AT
                     sw.Start();
                     try
                     {
-                        using var tj = new TcpClient();
-                        tj.ReceiveTimeout = 1000;
-                        tj.SendTimeout = 1000;
-                        tj.Connect(outControlIP, outControlPort);
+                        using var client = new TcpClient();
+                        client.ReceiveTimeout = 1000;
+                        client.SendTimeout = 1000;
+                        client.Connect(outControlIP, outControlPort);
                         var first = true;
 
-                        string enamer = "";
-                        joint.Clear();
+                        string motorNames = "";
+                        motorJoints.Clear();
 
                         float[] jointVal = new float[0];
 
@@ -195,8 +195,8 @@ namespace AT
                             {
                                 first = false;
 
-                                if (ATOutControl.WriteRequest(tj, "robot:motors:list") < 1) break;
-                                if (ATOutControl.ReadResponce(tj, out stateReceived, out strReceived) < 1) break;
+                                if (ATOutControl.WriteRequest(client, "robot:motors:list") < 1) break;
+                                if (ATOutControl.ReadResponce(client, out stateReceived, out strReceived) < 1) break;
                                 if (stateReceived != 241) break;
 
                                 var names = strReceived.Split(';');
@@ -206,41 +206,41 @@ namespace AT
                                     foreach (var n in names)
                                         if (j.joint.name.ToUpper() == n.ToUpper())
                                         {
-                                            joint.Add(j);
-                                            enamer += n + ";";
+                                            motorJoints.Add(j);
+                                            motorNames += n + ";";
                                             break;
                                         }
                                 }
 
-                                if (joint.Count == 0 || ATOutControl.WriteRequest(tj, "robot:motors:" + enamer + ":POSGET") < 1) break;
-                                if (ATOutControl.ReadResponce(tj, out stateReceived, out strReceived) < 1) break;
+                                if (motorJoints.Count == 0 || ATOutControl.WriteRequest(client, "robot:motors:" + motorNames + ":POSGET") < 1) break;
+                                if (ATOutControl.ReadResponce(client, out stateReceived, out strReceived) < 1) break;
                                 if (stateReceived != 241) break;
-                                jointVal = new float[joint.Count];
+                                jointVal = new float[motorJoints.Count];
                                 var current = strReceived.Split(';');
-                                for (int i = 0; i < joint.Count; i++)
+                                for (int i = 0; i < motorJoints.Count; i++)
                                     jointVal[i] = float.Parse(current[i].Replace(".", numberDecimalSeparator));
                             }
                             
                             var desire = "";
                             int ji = 0;
-                            foreach (var j in joint)
+                            foreach (var j in motorJoints)
                             {
                                 jointVal[ji] += (j.joint.Value - jointVal[ji]) * widthControl;
                                 desire += jointVal[ji].ToString().Replace(numberDecimalSeparator, ".") + ";";
                                 ji++;
                             }
 
-                            if (ATOutControl.WriteRequest(tj, "robot:motors:" + enamer + ":POSSET:" + desire) < 1) break;
-                            if (ATOutControl.ReadResponce(tj, out stateReceived, out strReceived) < 1) break;
+                            if (ATOutControl.WriteRequest(client, "robot:motors:" + motorNames + ":POSSET:" + desire) < 1) break;
+                            if (ATOutControl.ReadResponce(client, out stateReceived, out strReceived) < 1) break;
 
                             if (this.widthFeedback > 0)
                             {
-                                if (ATOutControl.WriteRequest(tj, "robot:motors:" + enamer + ":POSGET") < 1) break;
-                                if (ATOutControl.ReadResponce(tj, out stateReceived, out strReceived) < 1) break;
+                                if (ATOutControl.WriteRequest(client, "robot:motors:" + motorNames + ":POSGET") < 1) break;
+                                if (ATOutControl.ReadResponce(client, out stateReceived, out strReceived) < 1) break;
                                 if (stateReceived != 241) break;
                                 var current = strReceived.Split(';');
                                 var i = 0;
-                                foreach (var j in joint)
+                                foreach (var j in motorJoints)
                                 {
                                     var real = float.Parse(current[i].Replace(".", numberDecimalSeparator));
                                     var err = j.joint.Value - real;
@@ -262,7 +262,7 @@ namespace AT
                             loopTime = sw.ElapsedMilliseconds;
                         }
                         Thread.Sleep(250);
-                        tj.Close();
+                        client.Close();
 
                     }
                     catch
@@ -279,7 +279,7 @@ namespace AT
 
         void JsonStream()
         {
-            var tj = new UdpClient();
+            var udp = new UdpClient();
             var sw = new Stopwatch();
 
             long loopTime = 0;
@@ -307,7 +307,7 @@ namespace AT
 
                     var senddata = Encoding.ASCII.GetBytes(data);
 
-                    if (outControlActive) tj.Send(senddata, senddata.Length, jsonHost, jsonPort);
+                    if (outControlActive) udp.Send(senddata, senddata.Length, jsonHost, jsonPort);
                     var time = Mathf.RoundToInt(1000f / jsonPPS) - (int)(sw.ElapsedMilliseconds - loopTime);
                     if (time > 0) Thread.Sleep(time);
                     loopTime = sw.ElapsedMilliseconds;
@@ -332,11 +332,11 @@ namespace AT
                 costume.Add(new XAttribute("bufRX", GetBufLengthRX()));
                 costume.Add(new XAttribute("bufTX", GetBufLengthTX()));
 
-                var tj = new XElement("outControl");
-                tj.Add(new XAttribute("ip", this.outControlIP));
-                tj.Add(new XAttribute("port", this.outControlPort));
-                tj.Add(new XAttribute("pps", this.outControlPPS));
-                costume.Add(tj);
+                var outControl = new XElement("outControl");
+                outControl.Add(new XAttribute("ip", this.outControlIP));
+                outControl.Add(new XAttribute("port", this.outControlPort));
+                outControl.Add(new XAttribute("pps", this.outControlPPS));
+                costume.Add(outControl);
 
                 var js = new XElement("jsonStream");
                 js.Add(new XAttribute("host", this.jsonHost));
