@@ -71,7 +71,7 @@ namespace Spline
 			{
 				if ( DoStart != null )
 					DoStart();
-				state = SplineWalkerState.start + 1;
+				state = SplineWalkerState.move;
 			}
 
 			if ( Step && waitNext )

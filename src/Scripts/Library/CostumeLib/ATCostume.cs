@@ -197,7 +197,7 @@ namespace AT
 
                                 if (ATOutControl.WriteRequest(client, "robot:motors:list") < 1) break;
                                 if (ATOutControl.ReadResponce(client, out stateReceived, out strReceived) < 1) break;
-                                if (stateReceived != 241) break;
+                                if (stateReceived != (byte)ATOutControl.EchoCode.ec_successRes) break;
 
                                 var names = strReceived.Split(';');
                                 foreach (var j in joints)
@@ -214,7 +214,7 @@ namespace AT
 
                                 if (motorJoints.Count == 0 || ATOutControl.WriteRequest(client, "robot:motors:" + motorNames + ":POSGET") < 1) break;
                                 if (ATOutControl.ReadResponce(client, out stateReceived, out strReceived) < 1) break;
-                                if (stateReceived != 241) break;
+                                if (stateReceived != (byte)ATOutControl.EchoCode.ec_successRes) break;
                                 jointVal = new float[motorJoints.Count];
                                 var current = strReceived.Split(';');
                                 for (int i = 0; i < motorJoints.Count; i++)
@@ -237,7 +237,7 @@ namespace AT
                             {
                                 if (ATOutControl.WriteRequest(client, "robot:motors:" + motorNames + ":POSGET") < 1) break;
                                 if (ATOutControl.ReadResponce(client, out stateReceived, out strReceived) < 1) break;
-                                if (stateReceived != 241) break;
+                                if (stateReceived != (byte)ATOutControl.EchoCode.ec_successRes) break;
                                 var current = strReceived.Split(';');
                                 var i = 0;
                                 foreach (var j in motorJoints)
