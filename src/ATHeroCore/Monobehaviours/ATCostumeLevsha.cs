@@ -49,9 +49,9 @@ namespace AT
 			lock (bufLockTX)
 			{
 				bufTX[0x581] = 0;
-				udp.Send(bufTX, bufTX.Length, IP, (int) port);
-				udp.Send(bufTX, bufTX.Length, IP, (int) port);
-				udp.Send(bufTX, bufTX.Length, IP, (int) port);
+				udp.Send(bufTX, bufTX.Length, IP, port);
+				udp.Send(bufTX, bufTX.Length, IP, port);
+				udp.Send(bufTX, bufTX.Length, IP, port);
 			}
 		}
 

@@ -43,7 +43,7 @@ namespace AT
                 Debug.Log("Before init");
                 if (!Inited) return;
 
-                var rX = new UdpClient((int)port);
+                var rX = new UdpClient(port);
                 rX.BeginReceive(ReceiveCallback, rX);
                 var tX = new UdpClient();
 
