@@ -184,7 +184,7 @@ namespace AT
             float _zoomOfs;
 
             float _xRotationOrbit;
-            float _yYRotationOrbit;
+            float _yRotationOrbit;
 
             float _xMove;
             float _yMove;
@@ -202,7 +202,7 @@ namespace AT
             float _zoomTarget;
             bool _zoomChange;
 
-            int IsStandartCursor;
+            int _cursorResetFrames;
 
             public Vector3 Position
             {
@@ -305,7 +305,7 @@ namespace AT
                         {
                             CursorChange(cursorView);
                             _xRotationOrbit += Input.GetAxis("Mouse X");
-                            _yYRotationOrbit += Input.GetAxis("Mouse Y");
+                            _yRotationOrbit += Input.GetAxis("Mouse Y");
                         }
 
                         if (Input.GetMouseButton((int)MouseButton.mb_right))
@@ -337,9 +337,9 @@ namespace AT
                 cam.transform.parent.localPosition -= Vector3.Scale( cam.transform.forward * ( _zMove * Time.deltaTime ), new Vector3(1, 0, 1) );
 
                 _xRotationOrbit = Mathf.Lerp(_xRotationOrbit, 0, smoothRate);
-                _yYRotationOrbit = Mathf.Lerp(_yYRotationOrbit, 0, smoothRate);
+                _yRotationOrbit = Mathf.Lerp(_yRotationOrbit, 0, smoothRate);
 
-                cam.transform.parent.eulerAngles = new Vector3(0.0f, cam.transform.parent.eulerAngles.y + _xRotationOrbit, cam.transform.parent.eulerAngles.z - _yYRotationOrbit);
+                cam.transform.parent.eulerAngles = new Vector3(0.0f, cam.transform.parent.eulerAngles.y + _xRotationOrbit, cam.transform.parent.eulerAngles.z - _yRotationOrbit);
 
                 _zoomOfs = Mathf.Lerp(_zoomOfs, 0, smoothRate);
                 if (cam.transform.localPosition.x + _zoomOfs < zoomMinDist)
@@ -371,10 +371,10 @@ namespace AT
 
             void CursorReset()
             {
-                if (IsStandartCursor > 0)
+                if (_cursorResetFrames > 0)
                 {
-                    IsStandartCursor--;
-                    if (IsStandartCursor == 0)
+                    _cursorResetFrames--;
+                    if (_cursorResetFrames == 0)
                     {
                         Cursor.SetCursor(null, new Vector2(), CursorMode.Auto);
                     }
@@ -383,7 +383,7 @@ namespace AT
 
             void CursorChange(Texture2D texture)
             {
-                IsStandartCursor = texture == null ? 0 : 3;
+                _cursorResetFrames = texture == null ? 0 : 3;
                 Cursor.SetCursor(texture, new Vector2(), CursorMode.Auto);
             }
         }
